@@ -980,6 +980,43 @@ namespace Welrano.MCE.PlugIn
                 SLog("==> WelranoDiscWriter.SelectedFormat.get: " + _discFormat );
                 return _discFormat;
             }
+            set
+            {
+                SLog("==> WelranoDiscWriter.SelectedFormat.set: " + value );
+                _discFormat = value;
+                if( null != _discBurner )
+                {
+                    _discBurner.Dispose();
+                }
+                VideoAndSlideshowBurner.VideoStandard videoStandard = VideoAndSlideshowBurner.GetCurrentLocaleVideoStandard();
+                switch( _discFormat )
+                {
+                    case DiscFormat.VideoDVD :
+                        _discBurner = new VideoAndSlideshowBurner( VideoAndSlideshowBurner.DiscType.DVD, videoStandard );
+                        break;
+                    case DiscFormat.VideoCD :
+                        _discBurner = new VideoAndSlideshowBurner( VideoAndSlideshowBurner.DiscType.VCD, videoStandard );
+                        break;
+                    case DiscFormat.SVCD :
+                        _discBurner = new VideoAndSlideshowBurner( VideoAndSlideshowBurner.DiscType.SVCD, videoStandard );
+                        break;
+                    case DiscFormat.HDDVD :
+                        _discBurner = new VideoAndSlideshowBurner( VideoAndSlideshowBurner.DiscType.HDDVD, videoStandard );
+                        break;
+                    case DiscFormat.AudioCD :
+                        _discBurner = new AudioCDBurner();
+                        break;
+                    default :	// DataCD, DataDVD
+                        _discBurner = new DataBurner();
+                        break;
+                }
+                // SelectedDrive is unsupported, so the burner writes to the drive CanProceed found.
+                _discBurner.Device = _burnDevice;
+                // See PreferredStatusFormat: SVCD and HDDVD are counted in items.
+                _itemCap = ( DiscFormat.SVCD == _discFormat || DiscFormat.HDDVD == _discFormat ) ? 240 : 0;
+                // Reading ByteCapacity stores the disc's capacity in _byteCap before items arrive.
+                SLog("..> WelranoDiscWriter.SelectedFormat.set   byte capacity: " + ByteCapacity );
+            }
         }
 
         public bool FitToDisc
@@ -1188,6 +1225,48 @@ namespace Welrano.MCE.PlugIn
             // it always reflects the whole data set.
             _byteUsed = (long)dataBurner.EstimatedByteSize;
         }   // AddDataItem method
+
+        private void AddVideoItem( Microsoft.MediaCenter.AddIn.ListMaker.ListMakerItem item )
+        {
+            SLog("==> WelranoDiscWriter.AddVideoItem: "+item.Filename );
+            VideoAndSlideshowBurner vasBurner = _discBurner as VideoAndSlideshowBurner;
+            switch( DetermineAssetType( item.Filename ) )
+            {
+                case MediaType.Picture :
+                    // A picture makes the disc a slideshow, each slide shown for _slideDuration seconds.
+                    _isSlideShow = true;
+                    vasBurner.AddSlide( item.Filename, _slideDuration );
+                    _timeUsed += TimeSpan.FromSeconds( _slideDuration );
+                    break;
+                case MediaType.Audio :
+                    vasBurner.AddSlideshowAudio( item.Filename );
+                    break;
+                default :	// Video and Package
+                    vasBurner.AddTitle( item.Filename, MakeMovieTitle( item.Title ) );
+                    _timeUsed += item.Duration;
+                    break;
+            }
+            _byteUsed = (long)vasBurner.EstimatedByteSize;
+        }   // AddVideoItem method
+
+        private void AddRedBookAudioItem( Microsoft.MediaCenter.AddIn.ListMaker.ListMakerItem item )
+        {
+            SLog("==> WelranoDiscWriter.AddRedBookAudioItem: "+item.Filename );
+            AudioCDBurner cdDARBurner = _discBurner as AudioCDBurner;
+            cdDARBurner.AddTrack( item.Filename );
+            // As in AddDataItem, a track that overflows the disc is taken out again before throwing.
+            if ( cdDARBurner.EstimatedByteSize > (ulong)_byteCap )
+            {
+                cdDARBurner.RemoveTrack( item.Filename );
+                string msg = "Adding " + item.Name + " would exceed disc capacity";
+                ThrowLMException( ExceptionType.eDiscSpaceException,
+                                  null,
+                                  msg,
+                                  "..> WelranoDiscWriter.AddRedBookAudioItem   error: '" + msg + "', removing track, throwing DiscSpaceListMakerException" );
+            }
+            _timeUsed += item.Duration;
+            _byteUsed = (long)cdDARBurner.EstimatedByteSize;
+        }   // AddRedBookAudioItem method
 
         private void AddItem( Microsoft.MediaCenter.AddIn.ListMaker.ListMakerItem item )
         {
@@ -1434,6 +1513,7 @@ namespace Welrano.MCE.PlugIn
                     }
                 }	// look through all available devices
                 SLogWithConsole( "..> WelranoDiscWriter.FindUsableDevicesWithMedia found " + _usableDevicesWithMedia.Count + " drives w/ project compatible media.");
+                _burnDevice = ( 0 == _usableDevicesWithMedia.Count ? null : _usableDevicesWithMedia[0] as BurnDevice );
                 return ( 0 == _usableDevicesWithMedia.Count ? false : true );
             }	// try		
             catch( Microsoft.MediaCenter.AddIn.ListMaker.ListMakerException lme )

@@ -308,6 +308,22 @@ namespace Welrano.MCE.PlugIn
 		}
 
 		/// <summary>
+		/// Burn the contents of the list on a worker thread
+		/// </summary>
+		/// <param name="lml">List to be burned</param>
+		/// <param name="pce">Delegate to report progress</param>
+		/// <param name="ce">Delegate to report completion</param>
+		public virtual void Launch(ListMakerList lml, ProgressChangedEventHandler pce, CompletionEventHandler ce)
+		{
+			SLog("==> WelranoListMakerApp.Launch");
+			_lml = lml;
+			_pce = pce;
+			_ce = ce;
+			_thread = new Thread(new ThreadStart(ProcessList));
+			_thread.Start();
+		}
+
+		/// <summary>
 		/// Burn the items presently in the list
 		/// </summary>
 		/// <param name="lml">List to be burned</param>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SimpleBurnEngineManagedProxy;
-using Microsoft.MediaCenter.AddIn.Utilities;
 using Microsoft.MediaCenter.AddIn;
 using System.Timers;
 
