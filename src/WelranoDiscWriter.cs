@@ -806,10 +806,10 @@ namespace Welrano.MCE.PlugIn
                 {
                     BurnDevice.Type bdMediaType = bd.MediaType;
                     bool erasableMedia = false;
-                    // Because of this order, blank or erasable media leaves erasableMedia false,
-                    // and only media that is writable but neither blank nor erasable sets it true.
+                    // Blank media leaves erasableMedia false; written media that is still writable
+                    // (a rewritable disc) sets it true, which limits it to data formats.
                     // Media with none of the three flags is skipped.
-                    if( true == bd.MediaIsErasable || true == bd.MediaIsBlank )
+                    if( true == bd.MediaIsBlank )
                     {
                         erasableMedia = false;
                     }

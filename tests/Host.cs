@@ -18,12 +18,16 @@ namespace Welrano.MCE.PlugIn.Tests
     /// </summary>
     public class Host : IDisposable
     {
+        /// <summary>
+        /// The plug-in folder: the host module's folder (here the tests' own) + CreateDisc.
+        /// </summary>
+        public static readonly string PlugIn = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CreateDisc");
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "welrano-tests", Guid.NewGuid().ToString("N"));
         public readonly WelranoDiscWriter Writer = new WelranoDiscWriter();
         public readonly ListMakerList List = new ListMakerList { ListTitle = "Disc" };
         public readonly ManualResetEvent Done = new ManualResetEvent(false);
         public Exception Failure;
-        public float LastProgress = -1;
+        public readonly System.Collections.Generic.List<float> Progress = new System.Collections.Generic.List<float>();
 
         public Host(string drives)
         {
@@ -41,6 +45,15 @@ namespace Welrano.MCE.PlugIn.Tests
         public string Disc(string letter)
         {
             return Path.Combine(Folder, "discs", letter);
+        }
+
+        /// <summary>
+        /// Puts a file on the disc in drive E, so that it is written.
+        /// </summary>
+        public void WriteDisc()
+        {
+            Directory.CreateDirectory(Disc("E"));
+            System.IO.File.WriteAllText(Path.Combine(Disc("E"), "old.txt"), "old");
         }
 
         /// <summary>
@@ -67,6 +80,14 @@ namespace Welrano.MCE.PlugIn.Tests
         }
 
         /// <summary>
+        /// The user adds a file that the test writes, of that size and duration.
+        /// </summary>
+        public ListMakerItem Add(string name, int bytes = 10, int seconds = 0)
+        {
+            return Add(Item(File(name, bytes), seconds));
+        }
+
+        /// <summary>
         /// The user adds an item to the list.
         /// </summary>
         public ListMakerItem Add(ListMakerItem item)
@@ -78,7 +99,7 @@ namespace Welrano.MCE.PlugIn.Tests
 
         public void OnProgress(object sender, ProgressChangedEventArgs e)
         {
-            LastProgress = e.ProgressPercentage;
+            Progress.Add(e.ProgressPercentage);
         }
 
         public void OnCompletion(object sender, CompletionEventArgs e)
@@ -92,9 +113,41 @@ namespace Welrano.MCE.PlugIn.Tests
         /// </summary>
         public void Burn()
         {
+            Launch();
+            Wait();
+        }
+
+        public void Launch()
+        {
             Done.Reset();
             Writer.Launch(List, OnProgress, OnCompletion);
+        }
+
+        public void Wait()
+        {
             Assert.True(Done.WaitOne(60000), "the burn did not complete");
+        }
+
+        /// <summary>
+        /// A flag file in the plug-in folder, there until the returned object is disposed.
+        /// </summary>
+        public static IDisposable Flag(string name)
+        {
+            return new Existing(Path.Combine(PlugIn, name));
+        }
+
+        class Existing : IDisposable
+        {
+            readonly string _path;
+            public Existing(string path)
+            {
+                _path = path;
+                System.IO.File.WriteAllText(path, "");
+            }
+            public void Dispose()
+            {
+                System.IO.File.Delete(_path);
+            }
         }
 
         public void Dispose()
