@@ -806,14 +806,14 @@ namespace Welrano.MCE.PlugIn
                 {
                     BurnDevice.Type bdMediaType = bd.MediaType;
                     bool erasableMedia = false;
-                    // Blank media leaves erasableMedia false; written media that is still writable
-                    // (a rewritable disc) sets it true, which limits it to data formats.
+                    // Blank media leaves erasableMedia false; written media that is erasable or still
+                    // writable (a rewritable disc) sets it true, which limits it to data formats.
                     // Media with none of the three flags is skipped.
                     if( true == bd.MediaIsBlank )
                     {
                         erasableMedia = false;
                     }
-                    else if( true == bd.MediaIsWritable )
+                    else if( true == bd.MediaIsErasable || true == bd.MediaIsWritable )
                     {
                         erasableMedia = true;
                     }

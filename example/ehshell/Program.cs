@@ -96,7 +96,7 @@ namespace ehshell
                     Add(argument);
                     break;
                 case "remove":
-                    string path = Path.GetFullPath(argument);
+                    string path = Path.Combine(Environment.CurrentDirectory, argument);
                     ListMakerItem item = List.Items.LastOrDefault(i => i.Filename == path || (i.Filename == null && i.Name == Path.GetFileName(path)));
                     if (item == null)
                     {
@@ -148,7 +148,7 @@ namespace ehshell
             {
                 path = argument.Substring(0, argument.LastIndexOf(' '));
             }
-            path = Path.GetFullPath(path);
+            path = Path.Combine(Environment.CurrentDirectory, path);
             ListMakerItem item;
             if (Directory.Exists(path))
             {
