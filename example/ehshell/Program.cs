@@ -176,26 +176,8 @@ namespace ehshell
                 Name = file.Name,
                 Title = Path.GetFileNameWithoutExtension(path),
                 ByteSize = file.Exists ? file.Length : 0,
-                Duration = TimeSpan.FromSeconds(seconds),
-                MediaType = MediaTypeOf(file.Extension.ToUpperInvariant())
+                Duration = TimeSpan.FromSeconds(seconds)
             };
-        }
-
-        static MediaType MediaTypeOf(string extension)
-        {
-            switch (extension)
-            {
-                case ".JPG": case ".JPEG": case ".TIF": case ".TIFF": case ".BMP": case ".GIF": case ".PNG": case ".TGA": case ".PICT":
-                    return MediaType.Picture;
-                case ".MPG": case ".MPE": case ".MPEG": case ".AVI": case ".WMV": case ".M1V": case ".M2V": case ".QT":
-                    return MediaType.Video;
-                case ".WAV": case ".WMA": case ".MP3":
-                    return MediaType.Audio;
-                case ".DVR-MS":
-                    return MediaType.Package;
-                default:
-                    return MediaType.File;
-            }
         }
 
         static void ShowUsage()
