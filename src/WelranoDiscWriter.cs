@@ -836,11 +836,11 @@ namespace Welrano.MCE.PlugIn
                         if( true == erasableMedia || false == _found_mpeg_video_encoder || 
                             bdMediaType == BurnDevice.Type.DVD_ROM )	// trying to fix DVDROM problem
                         {                 
-                            formats = (DiscFormat.DataDVD);
+                            formats |= (DiscFormat.DataDVD);
                         }
                         else
                         {
-                            formats = (DiscFormat.DataDVD | DiscFormat.VideoDVD | DiscFormat.HDDVD );
+                            formats |= (DiscFormat.DataDVD | DiscFormat.VideoDVD | DiscFormat.HDDVD );
                         }
                     }
                         #endregion

@@ -737,6 +737,7 @@ namespace Welrano.MCE.PlugIn
 		{
 			// Creating an event source needs rights the process may lack; any failure here only
 			// reaches the file log and console.
+			EventLog log = null;
 			try {
 				if ( !EventLog.SourceExists (EVENT_LOG_SOURCE) ) {
 					EventLog.CreateEventSource (EVENT_LOG_SOURCE, "");
@@ -747,7 +748,7 @@ namespace Welrano.MCE.PlugIn
 				// You might think that setting the source to a nonexistant one causes a prob- 
 				// lem, but if you put the CreateEventSource() bit after the setting, it doesn't
 				// work...
-				EventLog log = new EventLog();
+				log = new EventLog();
 				log.Source = EVENT_LOG_SOURCE;
 				StringBuilder sb = new StringBuilder (128);
 				sb.Append ("Exception occurred: ");
@@ -774,6 +775,9 @@ namespace Welrano.MCE.PlugIn
 				SLogWithConsole ("\nSent exception to EventLog: " + sb.ToString() + "\n");
 			} catch (Exception ex) {
 				SLogWithConsole ("Got exception: " + ex.ToString ());
+			} finally {
+				if (log != null)
+					log.Dispose ();
 			}
 		}
 
